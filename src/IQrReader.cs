@@ -1,0 +1,7 @@
+using System.Drawing;
+
+public interface IQrReader
+{
+    string Nombre { get; }
+    string Read(Bitmap bmp);
+}
