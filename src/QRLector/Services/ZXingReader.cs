@@ -11,10 +11,10 @@ namespace QRLector.Services
         private readonly BarcodeReader _reader = new BarcodeReader
         {
             AutoRotate = true,
-            TryInverted = true,
             Options = new DecodingOptions
             {
                 TryHarder = true,
+                TryInverted = true,
                 PossibleFormats = new[]
                 {
                     BarcodeFormat.QR_CODE,
