@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
 using TaldeVia.Services;
 using Xunit;
 
@@ -21,6 +23,44 @@ namespace QRLector.Tests
 
             Environment.SetEnvironmentVariable("CAMARAS", Imagenes.Camaras());
             Assert.Equal(-1, CameraPicker.GetSuggestedIndex(CameraPicker.GetDevices()));
+        }
+
+        [OpenCvFact]
+        public void LaVentanaMuestraLaUrlQueLeeDeLaCamara()
+        {
+            const string url = "https://qrlector.example/doc/4521";
+            var frame = Imagenes.Lisa(640, 480, Color.White);
+            using (var g = Graphics.FromImage(frame))
+                g.DrawImage(Imagenes.Qr(url, 200), 40, 40);
+            Environment.SetEnvironmentVariable("CAMARAS", Imagenes.Camaras(("documento", frame)));
+
+            string visto = "";
+            var hilo = new Thread(() =>
+            {
+                using (var ventana = new MainForm())
+                {
+                    ventana.Show();
+                    for (var fin = DateTime.Now.AddSeconds(30); DateTime.Now < fin && !visto.Contains(url); Thread.Sleep(20))
+                    {
+                        Application.DoEvents();
+                        visto = Textos(ventana);
+                    }
+                    ventana.Close();
+                }
+            });
+            hilo.SetApartmentState(ApartmentState.STA);
+            hilo.Start();
+            hilo.Join();
+
+            Assert.Contains(url, visto);
+        }
+
+        private static string Textos(Control control)
+        {
+            var texto = control.Text;
+            foreach (Control hijo in control.Controls)
+                texto += "\n" + Textos(hijo);
+            return texto;
         }
     }
 }
