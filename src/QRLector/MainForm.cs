@@ -27,7 +27,7 @@ namespace QRLector
         private readonly FrameAnalyzer _analizador = new FrameAnalyzer();
         private readonly FallbackQrReader _lector = new FallbackQrReader(3, new ZBarReader(), new ZXingReader());
         private readonly QrQualityAnalyzer _calidad = new QrQualityAnalyzer();
-        private readonly OcrService _ocr = new OcrService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tessdata"));
+        private OcrService _ocr;
         private readonly FilterInfoCollection _dispositivos = CameraPicker.GetDevices();
         private VideoCaptureDevice _camara;
         private Bitmap _ultimoFrame;
@@ -158,6 +158,8 @@ namespace QRLector
         private void LeerTexto()
         {
             if (_ultimoFrame == null) return;
+            // Tesseract se inicia recién al primer OCR, no al abrir la ventana
+            _ocr ??= new OcrService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tessdata"));
             _salida.Text = _ocr.Read(_ultimoFrame).Replace("\n", Environment.NewLine);
         }
     }
