@@ -51,8 +51,16 @@ namespace QRLector
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            ZBarInterop.zbar_version(out int major, out int minor, out int patch);
-            Console.WriteLine($"[DEBUG] ZBar versión {major}.{minor}.{patch}");
+            try
+            {
+                ZBarInterop.zbar_version(out int major, out int minor, out int patch);
+                Console.WriteLine($"[DEBUG] ZBar versión {major}.{minor}.{patch}");
+            }
+            catch (DllNotFoundException ex)
+            {
+                // Sin ZBar igual se lee: FallbackQrReader pasa a ZXing
+                Console.WriteLine($"[DEBUG] ZBar no disponible: {ex.Message}");
+            }
 
             foreach (FilterInfo dispositivo in _dispositivos)
                 _camaras.Items.Add(dispositivo.Name);

@@ -36,7 +36,7 @@ namespace QRLector.Services
         private static extern void zbar_image_set_size(IntPtr image, uint width, uint height);
 
         [DllImport("libzbar-0.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void zbar_image_set_data(IntPtr image, byte[] data, uint length, IntPtr cleanup);
+        private static extern void zbar_image_set_data(IntPtr image, IntPtr data, uint length, IntPtr cleanup);
 
         [DllImport("libzbar-0.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr zbar_image_first_symbol(IntPtr image);
@@ -55,6 +55,7 @@ namespace QRLector.Services
         {
             IntPtr scanner = IntPtr.Zero;
             IntPtr image = IntPtr.Zero;
+            GCHandle fijos = default;
 
             try
             {
@@ -62,11 +63,13 @@ namespace QRLector.Services
 
                 // Convertir bitmap a escala de grises y extraer bytes
                 var pixels = ToGrayscaleBytes(bmp);
+                // ZBar guarda el puntero a los bytes: quedan fijos hasta destruir la imagen
+                fijos = GCHandle.Alloc(pixels, GCHandleType.Pinned);
 
                 image = zbar_image_create();
                 zbar_image_set_format(image, MakeFourCC("Y800"));
                 zbar_image_set_size(image, (uint)bmp.Width, (uint)bmp.Height);
-                zbar_image_set_data(image, pixels, (uint)pixels.Length, IntPtr.Zero);
+                zbar_image_set_data(image, fijos.AddrOfPinnedObject(), (uint)pixels.Length, IntPtr.Zero);
 
                 int n = zbar_scan_image(scanner, image);
                 if (n <= 0) return null;
@@ -82,11 +85,12 @@ namespace QRLector.Services
             }
             catch (Exception ex)
             {
-                return "Error ZBar: " + ex.Message;
+                throw new InvalidOperationException("Error ZBar: " + ex.Message, ex);
             }
             finally
             {
                 if (image != IntPtr.Zero) zbar_image_destroy(image);
+                if (fijos.IsAllocated) fijos.Free();
                 if (scanner != IntPtr.Zero) zbar_image_scanner_destroy(scanner);
             }
         }
