@@ -1,19 +1,5 @@
-#region --- usings ---
-using AForge.Video;
-using AForge.Video.DirectShow;
-using OpenCvSharp;
-using OpenCvSharp.Extensions;
-using QRLector.Services;
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.Threading;
-using System.Windows.Forms;
-using ZXing;
-using ZXing.Common;
-#endregion
-
-
 
 namespace QRLector.Services
 {

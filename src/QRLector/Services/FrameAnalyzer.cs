@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using QRLector.Services;
 
 namespace QRLector.Services
 {
